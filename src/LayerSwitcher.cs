@@ -1,0 +1,10 @@
+using Esri.ArcGISMapsSDK.Components;
+using UnityEngine;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class LayerSwitcher : MonoBehaviour
+{
+  
+}
