@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
+using ArcGIS.Samples.Storage;
 
 /// <summary>
 /// Turns database rows for a user into event, entity and clip contexts for the editor.
@@ -183,7 +184,7 @@ public class ContextDataLoader
     /// <summary>
     /// These strings must match the EntityType values stored in the clip link rows.
     /// </summary>
-    private string GetEntityType(IEntityTable table)
+    internal string GetEntityType(IEntityTable table)
     {
         return table switch
         {

@@ -5,7 +5,6 @@ using Esri.ArcGISMapsSDK.Components;
 using Esri.GameEngine.Elevation;
 using Esri.GameEngine.Geometry;
 using Esri.ArcGISMapsSDK.Utils.GeoCoord;
-using HealthyPath;
 using SQLite;
 using UnityEngine;
 using UnityEngine.Serialization;
