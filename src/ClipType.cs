@@ -1,0 +1,6 @@
+public enum ClipType
+{
+    CirclingAround,
+    PointToPoint,
+    TrackFollowing
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// An entity that can be placed in a clip.
+/// </summary>
+public interface IEntityClipContext : IEntityContext
+{
+    bool IsVisible { get; set; }
+}

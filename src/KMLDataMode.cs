@@ -1,0 +1,10 @@
+/// <summary>
+/// What to take from a KML file.
+/// </summary>
+public enum KMLDataMode
+{
+    None,
+    Placemarks,
+    Routes,
+    All
+}

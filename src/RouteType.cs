@@ -1,0 +1,5 @@
+public enum RouteType
+{
+    Ground,
+    Air
+}
