@@ -14,6 +14,10 @@ public class FileManager : MonoBehaviour
     public const int ModeCount = 4;
     public static Action FileIsLoaded { get; set; }
     
+    private void Awake()
+    {
+        importButton.onClick.AddListener(() => OpenFiles());
+    }
 
     public void OpenFiles(KMLDataMode mode = KMLDataMode.None)
     {

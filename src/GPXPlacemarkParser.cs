@@ -23,8 +23,8 @@ public static class GPXPlacemarkParser
             // An ele element that is present but empty throws here.
             double alt = eleNode != null ? double.Parse(eleNode.InnerText, CultureInfo.InvariantCulture) : 0;
 
-            string name = wpt.SelectSingleNode("name")?.InnerText ?? "Waypoint";
-            string symName = wpt.SelectSingleNode("sym")?.InnerText;
+            string name = wpt["name"]?.InnerText ?? "Waypoint";
+            string symName = wpt["sym"]?.InnerText;
             
             // A waypoint without a sym element gets no image.
             string imageUrl = !string.IsNullOrEmpty(symName) ? $"https://your.domain/symbols/{symName}.png" : null;

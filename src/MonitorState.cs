@@ -38,6 +38,7 @@ public class MonitorState:MonoBehaviour
     void Start()
     {
         _scaleFactor.text = "Scale factor:2";
+        _abordLoadingButton.onClick.AddListener(AbordLoading);
 
         FileManager.FileIsLoaded += () => { _isAborded = false; };
 

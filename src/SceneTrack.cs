@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// Track map item; its coordinate comes from the context rather than the scene position.
 /// </summary>
-public class SceneTrack : SceneObject, ISelectableObject
+public class SceneTrack : SceneObject, ISelectableObject, IPointerClickHandler
 {
     private TrackInfo _trackInfo;
     
