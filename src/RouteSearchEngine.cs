@@ -51,7 +51,7 @@ public class RouteSearchEngine : MonoBehaviour
             float distance = WayDiagnostics.GetDistanceFromStartToEnd(waypointsCoords);
 
             List<RouteData> routes = new() { new RouteData(_routeName, RouteType.Ground, waypointsCoords, totalWayLenght, distance) };
-            _currentFileData = new FileData(_routeName, null, routes, null);
+            _currentFileData = new FileData(_routeName, null, routes, new());
             FileDataRecived?.Invoke(_currentFileData);
             Debug.Log($"Route '{_routeName}' built and sent for processing.");
         }

@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
+using RouteServiceStub;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("Engine")]
+    public class RouteTests : System.IDisposable
+    {
+        private readonly RouteService _service = new();
+
+        public RouteTests()
+        {
+            _service.Start();
+            Provider.BaseAddress = _service.BaseAddress;
+        }
+
+        public void Dispose() => _service.Dispose();
+
+        [Fact]
+        public async Task PlaceResolvesAndUnknownIsNull()
+        {
+            LatLng paris = await new Provider().SearchingCoordinatesByString("paris");
+            Assert.Equal(48.8566, paris.Latitude, 6);
+            Assert.Equal(2.3522, paris.Longitude, 6);
+            Assert.Null(await new Provider().SearchingCoordinatesByString("Atlantis"));
+        }
+
+        [Fact]
+        public async Task RouteRunsFromFirstToSecondPlace()
+        {
+            Provider provider = new();
+            LatLng from = await provider.SearchingCoordinatesByString("Berlin");
+            LatLng to = await provider.SearchingCoordinatesByString("Potsdam");
+            List<LatLng> way = await provider.GetDirectionByWaypoints(new List<LatLng> { from, to }, ModeType.Cycling);
+            Assert.True(way.Count > 50);
+            Assert.Equal(from.Latitude, way[0].Latitude, 6);
+            Assert.Equal(from.Longitude, way[0].Longitude, 6);
+            Assert.Equal(to.Latitude, way[^1].Latitude, 6);
+            Assert.Equal(to.Longitude, way[^1].Longitude, 6);
+        }
+
+        [Fact]
+        public void EachProfileButtonSendsItsMode()
+        {
+            EngineHost.Reset();
+            GameObject root = new("Profiles");
+            root.SetActive(false);
+            ProfileButtonsController controller = root.AddComponent<ProfileButtonsController>();
+            Button[] buttons = new Button[3];
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject go = new("Button" + i);
+                go.transform.SetParent(root.transform);
+                go.AddComponent<Image>();
+                buttons[i] = go.AddComponent<Button>();
+            }
+            typeof(ProfileButtonsController).GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, buttons);
+            root.SetActive(true);
+            EngineHost.Tick(0.02f);
+
+            ModeType[] expected = { ModeType.Walking, ModeType.Cycling, ModeType.Driving };
+            foreach (int i in new[] { 2, 0, 1 })
+            {
+                buttons[i].onClick.Invoke();
+                Assert.Equal(expected[i], ProfileButtonsController.CurrentModeType);
+                for (int j = 0; j < 3; j++)
+                    Assert.Equal(i == j ? Color.yellow : Color.white, buttons[j].GetComponent<Image>().color);
+            }
+        }
+    }
+}
