@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// A component that offers entries for the right-click context menu.
+/// </summary>
+public interface IContextMenuProvider
+{
+    List<ContextMenuEntry> GetMenuItems();
+}
