@@ -15,12 +15,12 @@ public class Provider
     public static string BaseAddress;
 
     /// <summary>
-    /// The first place found for the name, or null when there is none.
+    /// The first place found for the name; throws when there is none.
     /// </summary>
     public async Task<LatLng> SearchingCoordinatesByString(string place)
     {
         JArray results = JArray.Parse(await _client.GetStringAsync($"{BaseAddress}/search?q={Uri.EscapeDataString(place)}&format=json"));
-        if (results.Count == 0) return null;
+        if (results.Count == 0) throw new ArgumentException($"No place found for '{place}'");
         return new LatLng((double)results[0]["lat"], (double)results[0]["lon"]);
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using RouteServiceStub;
@@ -22,12 +23,36 @@ namespace Tests
         public void Dispose() => _service.Dispose();
 
         [Fact]
-        public async Task PlaceResolvesAndUnknownIsNull()
+        public async Task PlaceResolvesAndUnknownThrows()
         {
             LatLng paris = await new Provider().SearchingCoordinatesByString("paris");
             Assert.Equal(48.8566, paris.Latitude, 6);
             Assert.Equal(2.3522, paris.Longitude, 6);
-            Assert.Null(await new Provider().SearchingCoordinatesByString("Atlantis"));
+            await Assert.ThrowsAsync<System.ArgumentException>(() => new Provider().SearchingCoordinatesByString("Atlantis"));
+        }
+
+        [Fact]
+        public void FoundRouteIsStoredAsATrackAndDrawnAndAnEmptyFieldStoresNothing()
+        {
+            string folder = TestProgram.NewFolder();
+            Actions actions = new(TestProgram.Start(folder, _service.BaseAddress));
+            foreach (string line in new[] { "type Canvas/RouteSearch/From Berlin", "type Canvas/RouteSearch/To Potsdam",
+                         "click Canvas/RouteSearch/Cycling", "click Canvas/RouteSearch/Search" })
+                actions.Run(line);
+            TestProgram.Until(() => Actions.Find("Map/Tracks").transform.childCount == 1);
+            actions.Run("click Canvas/RouteSearch/Save");
+            Assert.Equal(56, RoutesInfo.FileData["Berlin - Potsdam"].RoutesData[0].Coordinates.Count);
+            actions.Run("type Canvas/RouteSearch/To \"\"");
+            actions.Run("click Canvas/RouteSearch/Search");
+            TestProgram.Frames(1);
+
+            Scene scene = TestProgram.Start(folder, _service.BaseAddress);
+            TrackContext track = scene.EntryPoint.EventController.GetCurrentEventContext.Entities.OfType<TrackContext>().Single();
+            Assert.Equal("Berlin - Potsdam", track.Table.Name);
+            Assert.Equal(56, track.Points.Count);
+            Assert.Equal(52.52, track.Points.OrderBy(p => p.Order).First().Latitude, 6);
+            TestProgram.Until(() => Actions.Find("Map/Tracks").transform.childCount == 1);
+            Assert.Equal(56, Actions.Find("Map/Tracks/#0").GetComponent<LineRenderer>().positionCount);
         }
 
         [Fact]
