@@ -33,15 +33,14 @@ public class WorkspaceController
     {
         _user = await _loader.GetUserAsync(1) ?? await _service.CreateUser(userName);
         Workspace = await _loader.LoadWorkspaceContextAsync(_user.Id);
-        OnWorkspaceOpened?.Invoke(Workspace);
         await OpenEvent(Workspace.Events.FirstOrDefault(e => e.EventTable.Id == _user.LastEventId));
     }
 
     public async Task CreateEvent(string name)
     {
-        EventTable eventTable = await _service.CreateEvent(_user.Id, name);
-        Workspace.Events.Add(new EventContext(eventTable));
-        await _eventController.OpenEvent(eventTable);
+        EventContext eventContext = new EventContext(await _service.CreateEvent(_user.Id, name));
+        Workspace.Events.Add(eventContext);
+        await OpenEvent(eventContext);
     }
 
     public async Task RemoveEvent(int eventId)
@@ -54,7 +53,11 @@ public class WorkspaceController
 
     public string NewEventName() => $"Event {Workspace.Events.Count + 1}";
 
-    private async Task OpenEvent(EventContext eventContext)
+    /// <summary>
+    /// Goes back to the workspace (every event's entities hidden), then opens the event: the given one, else the first,
+    /// else a new one.
+    /// </summary>
+    public async Task OpenEvent(EventContext eventContext)
     {
         eventContext ??= Workspace.Events.FirstOrDefault();
         if (eventContext == null)
@@ -62,6 +65,7 @@ public class WorkspaceController
             await CreateEvent(NewEventName());
             return;
         }
+        OnWorkspaceOpened?.Invoke(Workspace);
         await _eventController.OpenEvent(eventContext.EventTable);
     }
 }

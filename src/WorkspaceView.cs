@@ -22,7 +22,7 @@ public class WorkspaceView : MonoBehaviour, IContextMenuProvider
     {
         EventContext current = _eventController.GetCurrentEventContext;
         List<ContextMenuEntry> events = _workspaceController.Workspace.Events
-            .Select(e => new ContextMenuEntry(e.EventTable.Name, async () => await _eventController.OpenEvent(e.EventTable)))
+            .Select(e => new ContextMenuEntry(e.EventTable.Name, async () => await _workspaceController.OpenEvent(e)))
             .ToList();
         events.Add(new ContextMenuEntry("New event", async () => await _workspaceController.CreateEvent(_workspaceController.NewEventName())));
 
