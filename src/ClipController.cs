@@ -67,7 +67,11 @@ public class ClipController
         _view.OnVersionUIDeleted += DeleteVersion;
         _view.OnComputeButtonClicked += () => Compute(false);
         _view.OnComputeAndPlayButtonClicked += () => Compute(true);
-        _view.OnQuitButtonClicked += Close;
+        _view.OnQuitButtonClicked += async () =>
+        {
+            Close();
+            await _eventController.OpenEvent(_eventController.GetCurrentEventContext.EventTable);
+        };
 
         _eventController.OnClipCreated += async clip => await OpenClip(clip, true);
         _eventController.OnEventOpened += context => Close();
@@ -145,6 +149,7 @@ public class ClipController
         }
         OnQuitButtonClicked?.Invoke();
         GetCurrentClipContext = null;
+        _videoPlayer.SetCurrentPath(null, default);
         _view.gameObject.SetActive(false);
     }
 
@@ -170,14 +175,14 @@ public class ClipController
     {
         entity.IsVisible = isVisible;
         OnEntityVisibilityChanged?.Invoke(entity, isVisible);
-        StoreLinks(new List<IEntityClipContext> { entity });
+        StoreLinks();
     }
 
     private void HandleSegmentTypeChanged(IKeyContext key, SegmentType segmentType)
     {
         key.SegmentType = segmentType;
         OnClipDataChanged?.Invoke();
-        StoreLinks(new List<IEntityClipContext> { key });
+        StoreLinks();
     }
 
     private void Reorder<T>(List<T> list, T item, int index) where T : IEntityClipContext
@@ -185,7 +190,7 @@ public class ClipController
         list.Remove(item);
         list.Insert(Math.Min(index, list.Count), item);
         OnClipDataChanged?.Invoke();
-        StoreLinks(GetCurrentClipContext.Entities.Concat(GetCurrentClipContext.Keys).ToList());
+        StoreLinks();
     }
 
     private void MoveToKeys(IEntityClipContext entity, int index)
@@ -195,7 +200,7 @@ public class ClipController
         GetCurrentClipContext.Entities.Remove(entity);
         GetCurrentClipContext.Keys.Insert(Math.Min(index, GetCurrentClipContext.Keys.Count), key);
         OnClipDataChanged?.Invoke();
-        StoreLinks(GetCurrentClipContext.Entities.Concat(GetCurrentClipContext.Keys).ToList());
+        StoreLinks();
     }
 
     private void MoveToEntities(IKeyContext key, int index)
@@ -204,7 +209,7 @@ public class ClipController
         GetCurrentClipContext.Keys.Remove(key);
         GetCurrentClipContext.Entities.Insert(Math.Min(index, GetCurrentClipContext.Entities.Count), key);
         OnClipDataChanged?.Invoke();
-        StoreLinks(GetCurrentClipContext.Entities.Concat(GetCurrentClipContext.Keys).ToList());
+        StoreLinks();
     }
 
     private async void HandleNameChanged(string name)
@@ -214,18 +219,18 @@ public class ClipController
     }
 
     /// <summary>
-    /// Stores the link rows of the entities with their place in their list. Stores run one after another, so a
-    /// new row is never inserted twice.
+    /// Stores the link rows of all entities and keys with their place in their list, so ghost entities keep
+    /// theirs on reopening. Stores run one after another, so a new row is never inserted twice.
     /// </summary>
-    private async void StoreLinks(List<IEntityClipContext> entities)
+    private async void StoreLinks()
     {
-        await (_storing = StoreLinksAfter(_storing, GetCurrentClipContext, entities));
+        await (_storing = StoreLinksAfter(_storing, GetCurrentClipContext));
     }
 
-    private async Task StoreLinksAfter(Task previous, ClipContext clip, List<IEntityClipContext> entities)
+    private async Task StoreLinksAfter(Task previous, ClipContext clip)
     {
         await previous;
-        foreach (IEntityClipContext entity in entities)
+        foreach (IEntityClipContext entity in clip.Entities.Concat(clip.Keys).ToList())
         {
             IKeyContext key = entity as IKeyContext;
             bool isKey = key != null && clip.Keys.Contains(key);
