@@ -14,7 +14,7 @@ public class VideoPlayer : MonoBehaviour
     [SerializeField] private PointMover _pointMover;
     [SerializeField] private PlaceMarkersVisualController _placeMarkersVisualController;
     [SerializeField] private PointToPointBuilder _pointToPointBuilder;
-    [SerializeField] private float _markersShowDistance = 100000f;
+    [SerializeField] private float _markersShowDistance = 2000f;
 
     private List<AcgGisCameraData> _path;
     private ClipType _type;
