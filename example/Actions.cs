@@ -108,6 +108,8 @@ public class Actions
     private static void Click(GameObject target, int clicks)
     {
         Press(target, 0);
+        // The button goes down a frame before it is released, which is when the click arrives.
+        EngineHost.Tick(Program.FrameStep);
         if (!target.activeInHierarchy) throw new ArgumentException(target.name + " is not active");
         var data = Pointer(target, PointerEventData.InputButton.Left, clicks);
         // As the event system does, the click goes to the nearest object upwards that handles clicks;
@@ -157,6 +159,9 @@ public class Actions
         var location = go.GetComponent<ArcGISLocationComponent>();
         if (location != null && location.Position != null)
             sb.Append(FormattableString.Invariant($" @({location.Position.Y:F5}, {location.Position.X:F5}, {location.Position.Z:F0} m)"));
+        var map = go.GetComponent<ArcGISMapComponent>();
+        if (map != null && map.Basemap != null)
+            sb.Append(" basemap:").Append(map.BasemapType).Append(map.MapElevation.ElevationSources[0].IsEnabled ? " elevation on" : " elevation off");
         var line = go.GetComponent<LineRenderer>();
         if (line != null) sb.Append(" line:").Append(line.positionCount).Append(" points").Append(line.enabled ? "" : " (off)");
         sb.AppendLine();

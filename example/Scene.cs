@@ -51,6 +51,9 @@ public class Scene
         linePrefab.material = material;
         linePrefab.gameObject.AddComponent<TrackInfo>();
         linePrefab.gameObject.AddComponent<SceneTrack>();
+        // A track's location component stays at its default place, (0, 0, 0) on the ground.
+        linePrefab.gameObject.AddComponent<HPTransform>().UniversePosition = mapComponent.View.GeographicToWorld(new ArcGISPoint(0, 0, 0));
+        linePrefab.gameObject.AddComponent<ArcGISLocationComponent>();
         var markerPrefab = MarkerPrefab(prefabs);
         var entityRow = EntityRow(prefabs);
         var versionRow = VersionRow(prefabs);
@@ -213,6 +216,7 @@ public class Scene
         Set(routeSearch, "_secondField", to);
         Set(routeSearch, "_searchButton", searchButton);
         Set(routeSearch, "_saveDataButton", saveButton);
+        foreach (var b in new[] { walking, cycling, driving }) b.gameObject.AddComponent<Image>();
         Set(profiles, "buttons", new[] { walking, cycling, driving });
         Set(notifications, "_messagePanel", notification);
         Set(notifications, "_messageTextMeshPro", notificationText);

@@ -43,13 +43,15 @@ public static class ArcGISHelper
     }
 
     /// <summary>
-    /// The position at the given altitude from which the camera, keeping its rotation, looks at the
-    /// target; a camera looking nearly level or upwards looks straight down instead.
+    /// The position at the given altitude from which the camera, keeping its rotation to the local
+    /// frame as flights do, looks at the target; a camera looking nearly level or upwards looks
+    /// straight down instead.
     /// </summary>
     public static double3 ComputeCameraPositionAtFixedAltitudeLookingAtTarget(double3 target, HPTransform camera, double altitude)
     {
         double3 up = GetUp(target);
-        double3 forward = math.mul(camera.UniverseRotation, math.forward());
+        quaternion local = math.mul(math.inverse(View.GetENUReference(camera.UniversePosition).GetRotation()), camera.UniverseRotation);
+        double3 forward = math.mul(math.mul(View.GetENUReference(target).GetRotation(), local), math.forward());
         double descent = -math.dot(forward, up);
         if (descent < 0.1)
         {

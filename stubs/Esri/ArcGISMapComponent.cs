@@ -57,8 +57,8 @@ namespace Esri.ArcGISMapsSDK.Components
             if (_changed)
             {
                 _changed = false;
+                if (!_drawing) View.DrawStatusChanged?.Invoke(ArcGISDrawStatus.InProgress);
                 _drawing = true;
-                View.DrawStatusChanged?.Invoke(ArcGISDrawStatus.InProgress);
             }
             else if (_drawing)
             {
