@@ -38,6 +38,12 @@ public static class Program
         var actions = new Actions(scene);
         var clock = Stopwatch.StartNew();
         double next = 0, waitUntil = 0;
+        // The user's actions begin once the program's start has opened its event, as a window shows only then.
+        for (; scene.EntryPoint.EventController?.GetCurrentEventContext == null && Time.time < 10; next += FrameStep)
+        {
+            EngineHost.Tick(FrameStep);
+            Thread.Sleep(TimeSpan.FromSeconds(FrameStep));
+        }
         for (var frame = 0; ; frame++)
         {
             if (Time.time >= waitUntil && Lines.TryTake(out var line))

@@ -18,10 +18,10 @@ public static class TestProgram
         return scene;
     }
 
-    /// <summary>Runs frames until the condition holds, paced so that background database work can finish.</summary>
-    public static void Until(Func<bool> condition, float seconds = 10)
+    /// <summary>Runs frames until the condition holds, for at most the given real time, so that background work can finish.</summary>
+    public static void Until(Func<bool> condition, float seconds = 20)
     {
-        for (var t = 0f; t < seconds; t += 0.02f)
+        for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < seconds;)
         {
             EngineHost.Tick(0.02f);
             if (condition()) return;
@@ -36,7 +36,7 @@ public static class TestProgram
         for (var t = 0f; t < seconds; t += 0.02f)
         {
             EngineHost.Tick(0.02f);
-            Thread.Sleep(1);
+            Thread.Sleep(4);
         }
     }
 }
