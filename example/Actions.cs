@@ -157,12 +157,12 @@ public class Actions
         var toggle = go.GetComponent<Toggle>();
         if (toggle != null) sb.Append(toggle.isOn ? " [on]" : " [off]");
         var location = go.GetComponent<ArcGISLocationComponent>();
-        if (location != null && location.Position != null)
+        var line = go.GetComponent<LineRenderer>();
+        if (location != null && location.Position != null && line == null)
             sb.Append(FormattableString.Invariant($" @({location.Position.Y:F5}, {location.Position.X:F5}, {location.Position.Z:F0} m)"));
         var map = go.GetComponent<ArcGISMapComponent>();
         if (map != null && map.Basemap != null)
             sb.Append(" basemap:").Append(map.BasemapType).Append(map.MapElevation.ElevationSources[0].IsEnabled ? " elevation on" : " elevation off");
-        var line = go.GetComponent<LineRenderer>();
         if (line != null) sb.Append(" line:").Append(line.positionCount).Append(" points").Append(line.enabled ? "" : " (off)");
         sb.AppendLine();
         for (var i = 0; i < t.childCount; i++) Print(t.GetChild(i), depth + 1, sb);
