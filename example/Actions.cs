@@ -134,8 +134,9 @@ public class Actions
     private static void Type(GameObject target, string text)
     {
         var field = target.GetComponent<TMP_InputField>() ?? throw new ArgumentException(target.name + " has no input field");
+        field.ActivateInputField();
         field.text = text;
-        field.onEndEdit.Invoke(text);
+        field.DeactivateInputField();
     }
 
     public static string Tree()

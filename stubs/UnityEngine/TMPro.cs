@@ -43,5 +43,17 @@ namespace TMPro
 
         public void SetTextWithoutNotify(string value) => _text = value ?? "";
         public void ActivateInputField() => isFocused = true;
+
+        /// <summary>Ends the edit, as pressing Enter or losing focus does: onEndEdit is raised.</summary>
+        public void DeactivateInputField()
+        {
+            isFocused = false;
+            onEndEdit.Invoke(_text);
+        }
+
+        private void OnDisable()
+        {
+            if (isFocused) DeactivateInputField();
+        }
     }
 }
