@@ -338,15 +338,16 @@ public class ClipController
         };
         table.ClipTableId = clip.Table.Id;
         table.Order = clip.Versions.Count;
-        await StoreVersion(table);
-
         IVersionContext version = table switch
         {
             CirclingAroundTable circling => new CirclingAroundContext(circling),
             PtpTable ptp => new PointToPointContext(ptp),
             _ => new TrackFollowingContext((TrackFollowingTable)table)
         };
+        // Listed before the store is awaited, so a second quick compute takes the next number.
         clip.Versions.Add(version);
+        await StoreVersion(table);
+
         _paths[(clip.Type, table.Id)] = path;
         _view.CreateVersionUI(version);
         clip.SetLastVersionId(table.Id);
