@@ -31,7 +31,7 @@ public static class ArcGISHelper
     /// <summary>
     /// Unit vector of the local up at a universe position.
     /// </summary>
-    public static double3 GetUp(double3 position) => View.GetENUReference(position).c1.xyz;
+    private static double3 GetUp(double3 position) => View.GetENUReference(position).c1.xyz;
 
     /// <summary>
     /// Raises a position by a height along its local up.
