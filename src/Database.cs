@@ -9,7 +9,7 @@ public static class Database
 {
     public static async Task<SQLiteAsyncConnection> OpenAsync(string path)
     {
-        var db = new SQLiteAsyncConnection(path);
+        var db = new SQLiteAsyncConnection(path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
         await db.CreateTablesAsync(CreateFlags.None, typeof(UserTable), typeof(EventTable), typeof(TrackTable),
             typeof(PointTable), typeof(PlacemarkTable), typeof(ObjectTable), typeof(ClipTable), typeof(ClipEntityTable),
             typeof(CirclingAroundTable), typeof(PtpTable), typeof(TrackFollowingTable));

@@ -66,7 +66,9 @@ public class ComputeTests
     public void ComputeStoresAListedCurrentVersionOfTheKind(int kind)
     {
         Import();
-        NewClip(kind, 2);
+        NewClip(kind, 0);
+        // Compute at once after the first drag, as the README's example does, while its link rows are added.
+        new Actions(_scene).Run("drag Canvas/ClipPanel/EntitiesScroll/Entities/#0 Canvas/ClipPanel/KeysScroll/Keys");
         Do("click P/Compute");
         TestProgram.Until(HasPath);
 
