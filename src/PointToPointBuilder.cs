@@ -36,7 +36,7 @@ public class PointToPointBuilder : MonoBehaviour
 
     /// <summary>
     /// Markers and route data are appended, not replaced, so ClearData must run before a second
-    /// Init or old markers stay in the list.
+    /// Init or old markers and routes stay in the lists.
     /// </summary>
     internal void Init(List<GameObject> markers, List<RouteData> routeDatas, List<double3> sectionDouble3List)
     {
@@ -266,5 +266,6 @@ public class PointToPointBuilder : MonoBehaviour
     public void ClearData()
     {
         Markers.Clear();
+        _routeDatas.Clear();
     }
 }

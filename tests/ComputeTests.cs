@@ -107,7 +107,13 @@ public class ComputeTests
     {
         Import();
         List<GameObject> markers = Enumerable.Range(0, 3).Select(i => Actions.Find("Map/Markers/#" + i)).ToList();
-        var path = Actions.Find("Program/PoitToPointProcessing").GetComponent<PoitToPointProcessing>().Process(markers, new List<RouteData>());
+        var processing = Actions.Find("Program/PoitToPointProcessing").GetComponent<PoitToPointProcessing>();
+        var track = new List<LatLng> { new LatLng(50, 10), new LatLng(50.02, 10.03), new LatLng(50.04, 10.01) };
+        processing.Process(markers, new List<RouteData> { new RouteData("T", default, track, 0, 0) });
+        var path = processing.Process(markers, new List<RouteData> { new RouteData("T", default, track, 0, 0) });
+        TestProgram.Frames(0.02f);
+        // Computed again, the track is cut once: two pieces between the markers, each a line and its animation line.
+        Assert.Equal(4, Actions.Find("Map/Routes").transform.childCount);
 
         var runs = new List<(double3 Position, int Count)>();
         foreach (AcgGisCameraData pose in path)
