@@ -87,6 +87,7 @@ public class ClipController
         await _storing;
         List<IEntityClipContext> pool = _eventController.GetCurrentEventContext.Entities.OfType<IEntityClipContext>().ToList();
         pool.ForEach(e => e.IsVisible = true);
+        pool.OfType<IKeyContext>().ToList().ForEach(k => k.SegmentType = default);
         ClipContext clip = await _loader.LoadClipContentAsync(clipContext, pool);
         _links.Clear();
         foreach (ClipEntityTable row in await _service.GetClipEntities(clip.Table.Id))

@@ -170,6 +170,10 @@ public class ClipTests
         var scene = NewClip(0);
         Do(scene, "type Canvas/ClipPanel/ClipName/Input Paris", "drag E/#0 " + P + K, "click K/#0/Segment");
         Assert.Equal("Long", Actions.Find(P + K + "/#0/Segment/Text").GetComponent<TextMeshProUGUI>().text);
+        Do(scene, "rightclick Canvas", "click Canvas/ContextMenu/Items/#2", "click Canvas/ContextMenu/SubItems/#0");
+        TestProgram.Until(() => Clip(scene).Table.Id == 2);
+        Do(scene, "drag E/#0 " + P + K);
+        Assert.Equal(SegmentType.Short, Clip(scene).Keys.Single().SegmentType);
 
         scene = Reopen();
         Assert.Equal("Paris", Actions.Find(P + "ClipName/Label").GetComponent<TextMeshProUGUI>().text);
