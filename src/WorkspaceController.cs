@@ -51,7 +51,15 @@ public class WorkspaceController
         await OpenEvent(null);
     }
 
-    public string NewEventName() => $"Event {Workspace.Events.Count + 1}";
+    public string NewEventName()
+    {
+        int number = Workspace.Events.Count + 1;
+        while (Workspace.Events.Any(e => e.EventTable.Name == $"Event {number}"))
+        {
+            number++;
+        }
+        return $"Event {number}";
+    }
 
     /// <summary>
     /// Goes back to the workspace (every event's entities hidden), then opens the event: the given one, else the first,

@@ -78,6 +78,12 @@ public class NavigationTests
         Do("click Canvas/ContextMenu/SubItems/#1");
         TestProgram.Until(() => Events.GetCurrentEventContext.EventTable.Name == "Event 2");
         Assert.False(Find("Canvas/ContextMenu").activeSelf);
+        Menu(0, 0);
+        TestProgram.Until(() => Events.GetCurrentEventContext.EventTable.Name == "Event 1");
+        Menu(1);
+        TestProgram.Until(() => Events.GetCurrentEventContext.EventTable.Name == "Event 2");
+        Menu(0, 1);
+        TestProgram.Until(() => Events.GetCurrentEventContext.EventTable.Name == "Event 3");
 
         Do("rightclick Canvas", "leftclick Canvas/ContextMenu/Items/#0");
         Assert.True(Find("Canvas/ContextMenu").activeSelf);
