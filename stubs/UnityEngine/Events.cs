@@ -13,8 +13,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> _calls = new();
         public void AddListener(UnityAction call) => _calls.Add(call);
-        public void RemoveListener(UnityAction call) => _calls.RemoveAll(c => c == call);
-        public void RemoveAllListeners() => _calls.Clear();
 
         public void Invoke()
         {
@@ -26,8 +24,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> _calls = new();
         public void AddListener(UnityAction<T0> call) => _calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _calls.RemoveAll(c => c == call);
-        public void RemoveAllListeners() => _calls.Clear();
 
         public void Invoke(T0 arg0)
         {

@@ -324,8 +324,6 @@ namespace UnityEngine
             list.Insert(Math.Clamp(index, 0, list.Count), item);
         }
 
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public bool IsChildOf(Transform parent)
         {

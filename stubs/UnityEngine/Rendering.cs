@@ -15,22 +15,9 @@ namespace UnityEngine
         Vector3[] _positions = { Vector3.zero, Vector3.forward };
 
         public bool useWorldSpace { get; set; } = true;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public float startWidth { get; set; } = 1;
-        public float endWidth { get; set; } = 1;
         public float widthMultiplier { get; set; } = 1;
         public int positionCount { get => _positions.Length; set => Array.Resize(ref _positions, value); }
-        public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, _positions, Math.Min(positions.Length, _positions.Length));
-
-        public int GetPositions(Vector3[] positions)
-        {
-            var n = Math.Min(positions.Length, _positions.Length);
-            Array.Copy(_positions, positions, n);
-            return n;
-        }
 
         public override Bounds bounds
         {

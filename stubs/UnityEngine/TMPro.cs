@@ -13,7 +13,6 @@ namespace TMPro
         public virtual string text { get; set; }
         public Material fontMaterial { get => _fontMaterial ??= new Material((Shader)null); set => _fontMaterial = value; }
         public bool enableWordWrapping { get; set; } = true;
-        public float fontSize { get; set; } = 36;
     }
 
     public partial class TextMeshProUGUI : TMP_Text { }
@@ -41,7 +40,6 @@ namespace TMPro
             }
         }
 
-        public void SetTextWithoutNotify(string value) => _text = value ?? "";
         public void ActivateInputField() => isFocused = true;
 
         /// <summary>Ends the edit, as pressing Enter or losing focus does: onEndEdit is raised.</summary>

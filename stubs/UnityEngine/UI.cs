@@ -71,6 +71,4 @@ namespace UnityEngine.UI
     }
 
     public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-    public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 }
