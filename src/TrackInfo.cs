@@ -9,8 +9,6 @@ public class TrackInfo : MonoBehaviour
 
     private LineRenderer _line;
 
-    public bool IsStriped { get; private set; }
-
     private void Awake()
     {
         _line = GetComponent<LineRenderer>();
@@ -28,7 +26,6 @@ public class TrackInfo : MonoBehaviour
 
     public void SetStriped(bool isStriped)
     {
-        IsStriped = isStriped;
         _line.material.SetFloat("_Striped", isStriped ? 1f : 0f);
     }
 }

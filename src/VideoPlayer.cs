@@ -35,11 +35,6 @@ public class VideoPlayer : MonoBehaviour
 
     public void Play()
     {
-        if (!HasPath)
-        {
-            NotificationController.ShowMessage("There is no computed version to play");
-            return;
-        }
         if (!IsPlaying)
             StartCoroutine(Playing());
     }

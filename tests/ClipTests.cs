@@ -151,7 +151,7 @@ public class ClipTests
         var track = Actions.Find("Map/Tracks/#0");
         Assert.True(Marker(0).activeSelf);
         Assert.Equal(0.3f, icon.color.a);
-        Assert.True(track.GetComponent<TrackInfo>().IsStriped);
+        Assert.Equal(1f, track.GetComponent<LineRenderer>().material.GetFloat("_Striped"));
 
         Do(scene, "key S");
         Assert.False(Marker(0).activeSelf);
