@@ -131,6 +131,8 @@ public class ComputeTests
             Assert.InRange(holds[i].Count, 1500, 1503);
             Assert.InRange(math.distance(holds[i].Position, markers[i].GetComponent<HPTransform>().UniversePosition), 24999, 25001);
         }
+        // Between the holds the flight rises in an arc above them.
+        Assert.InRange(path.Max(p => math.length(p.Position)) - math.length(holds[0].Position), 1000, 2000);
     }
 
     [Fact]

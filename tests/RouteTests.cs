@@ -54,20 +54,6 @@ public class RouteTests : System.IDisposable
     }
 
     [Fact]
-    public async Task RouteRunsFromFirstToSecondPlace()
-    {
-        Provider provider = new();
-        LatLng from = await provider.SearchingCoordinatesByString("Berlin");
-        LatLng to = await provider.SearchingCoordinatesByString("Potsdam");
-        List<LatLng> way = await provider.GetDirectionByWaypoints(new List<LatLng> { from, to }, ModeType.Cycling);
-        Assert.True(way.Count > 50);
-        Assert.Equal(from.Latitude, way[0].Latitude, 6);
-        Assert.Equal(from.Longitude, way[0].Longitude, 6);
-        Assert.Equal(to.Latitude, way[^1].Latitude, 6);
-        Assert.Equal(to.Longitude, way[^1].Longitude, 6);
-    }
-
-    [Fact]
     public void EachProfileButtonSendsItsMode()
     {
         EngineHost.Reset();

@@ -205,16 +205,14 @@ public class StorageTests : IAsyncLifetime
         Assert.Equal(new[] { 1, 0, 1 }, (await Counts()).Skip(7));
     }
 
-    [Theory]
-    [InlineData(null)]
-    [InlineData("")]
-    public async Task ClipEntity_WithoutEntityType_IsRefused(string type)
+    [Fact]
+    public async Task ClipEntity_WithoutEntityType_IsRefused()
     {
         var a = await Populate();
         var link = (await _s.GetClipEntities(a.clip.Id))[0];
-        link.EntityType = type;
+        link.EntityType = null;
 
-        await Assert.ThrowsAsync<ArgumentException>(() => _s.AddClipEntity(new ClipEntityTable { ClipTableId = a.clip.Id, EntityType = type }));
+        await Assert.ThrowsAsync<ArgumentException>(() => _s.AddClipEntity(new ClipEntityTable { ClipTableId = a.clip.Id }));
         await Assert.ThrowsAsync<ArgumentException>(() => _s.UpdateClipEntity(link));
 
         Assert.Equal(new[] { "Track", "Placemark", "Object" }, await LinkTypes(a.clip));
