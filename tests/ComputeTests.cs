@@ -14,7 +14,7 @@ public class ComputeTests
 {
     private const string Gpx = "<gpx version=\"1.0\" xmlns=\"http://www.topografix.com/GPX/1/0\">" +
         "<wpt lat=\"50\" lon=\"10\"><name>A</name></wpt><wpt lat=\"50.02\" lon=\"10.03\"><name>B</name></wpt>" +
-        "<wpt lat=\"50.04\" lon=\"10.01\"><name>C</name></wpt><trk><name>T</name><trkseg><trkpt lat=\"50\" lon=\"10\"/>" +
+        "<wpt lat=\"50.04\" lon=\"10.01\"><name>C@</name></wpt><trk><name>T</name><trkseg><trkpt lat=\"50\" lon=\"10\"/>" +
         "<trkpt lat=\"50.02\" lon=\"10.03\"/><trkpt lat=\"50.04\" lon=\"10.01\"/></trkseg></trk></gpx>";
     private static readonly string[] VersionTables = { "CirclingAroundTable", "PtpTable", "TrackFollowingTable" };
 
@@ -133,6 +133,26 @@ public class ComputeTests
         }
         // Between the holds the flight rises in an arc above them.
         Assert.InRange(path.Max(p => math.length(p.Position)) - math.length(holds[0].Position), 1000, 2000);
+    }
+
+    [Fact]
+    public void PointToPointPlayHidesTheMarkersUntilTheMovingPointNearsThem()
+    {
+        Import();
+        NewClip(1, 3);
+        var player = Actions.Find("Program/VideoPlayer").GetComponent<VideoPlayer>();
+        GameObject Visual(int i) => Actions.Find($"Map/Markers/#{i}/Visual");
+        Do("click P/ComputeAndPlay");
+        TestProgram.Until(() => player.IsPlaying);
+        TestProgram.Frames(0.4f);
+        Assert.False(Visual(1).activeSelf);
+        Assert.True(Visual(2).activeSelf);
+
+        TestProgram.Until(() => Visual(1).activeSelf);
+        Assert.True(player.IsPlaying);
+        Assert.True(Visual(2).activeSelf);
+        TestProgram.Until(() => !player.IsPlaying);
+        Assert.All(Enumerable.Range(0, 3), i => Assert.True(Visual(i).activeSelf));
     }
 
     [Fact]
