@@ -29,7 +29,7 @@ public class Actions
             switch (words[0])
             {
                 case "click": Click(Find(words[1]), 1); break;
-                case "doubleclick": Click(Find(words[1]), 2); break;
+                case "doubleclick": Click(Find(words[1]), 1); Click(Find(words[1]), 2); break;
                 case "rightclick": Press(Find(words[1]), 1); break;
                 case "leftclick": Press(Find(words[1]), 0); break;
                 case "drag": Drag(Find(words[1]), Find(words[2])); break;
