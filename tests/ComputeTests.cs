@@ -109,8 +109,9 @@ public class ComputeTests
         List<GameObject> markers = Enumerable.Range(0, 3).Select(i => Actions.Find("Map/Markers/#" + i)).ToList();
         var processing = Actions.Find("Program/PoitToPointProcessing").GetComponent<PoitToPointProcessing>();
         var track = new List<LatLng> { new LatLng(50, 10), new LatLng(50.02, 10.03), new LatLng(50.04, 10.01) };
-        processing.Process(markers, new List<RouteData> { new RouteData("T", default, track, 0, 0) });
-        var path = processing.Process(markers, new List<RouteData> { new RouteData("T", default, track, 0, 0) });
+        var routes = new List<RouteData> { new RouteData("T", default, track, 0, 0) };
+        processing.Process(markers, routes);
+        var path = processing.Process(markers, routes);
         TestProgram.Frames(0.02f);
         // Computed again, the track is cut once: two pieces between the markers, each a line and its animation line.
         Assert.Equal(4, Actions.Find("Map/Routes").transform.childCount);
