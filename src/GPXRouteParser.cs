@@ -10,9 +10,8 @@ public static class GPXRouteParser
         List<RouteData> routes = new List<RouteData>();
 
         XmlNamespaceManager nsMgr = new XmlNamespaceManager(doc.NameTable);
-        // Only the GPX 1.0 namespace is registered, so tracks in documents using another namespace
-        // URI are not matched by these queries.
-        nsMgr.AddNamespace("gpx", "http://www.topografix.com/GPX/1/0");
+        // The prefix takes the document's own namespace, so GPX 1.0 and 1.1 files are both matched.
+        nsMgr.AddNamespace("gpx", doc.DocumentElement.NamespaceURI);
         
         // Парсинг <trk>
         XmlNodeList trkNodes = doc.SelectNodes("//gpx:trk", nsMgr);

@@ -97,10 +97,10 @@ public class ImportTests
     }
 
     [Fact]
-    public void GpxTracksJoinSegmentsAndSkipBadPointsAndNamespacedWaypointsKeepNameAndSymbol()
+    public void Gpx11TracksJoinSegmentsAndSkipBadPointsAndNamespacedWaypointsKeepNameAndSymbol()
     {
         var doc = new XmlDocument();
-        doc.LoadXml("<gpx xmlns='http://www.topografix.com/GPX/1/0'><wpt lat='5' lon='6'><name>W</name><sym>Flag</sym></wpt><wpt lat='7' lon='8'/>" +
+        doc.LoadXml("<gpx xmlns='http://www.topografix.com/GPX/1/1'><wpt lat='5' lon='6'><name>W</name><sym>Flag</sym></wpt><wpt lat='7' lon='8'/>" +
             "<trk><name>T</name><trkseg><trkpt lat='1' lon='2'><ele>9</ele></trkpt><trkpt lat='x' lon='2'/></trkseg><trkseg><trkpt lat='3' lon='4'/></trkseg></trk>" +
             "<trk><trkseg><trkpt lat='bad' lon='1'/></trkseg></trk><rte><rtept lat='1' lon='1'/><rtept lon='2'/></rte></gpx>");
         var routes = GPXRouteParser.ParseRoutes(doc);
