@@ -65,8 +65,7 @@ public class PointToPointBuilder : MonoBehaviour
         AnchorDatas.Clear();
         var markerWorldPositions = ArcGISHelper.ConvertingDouble3ToVector3(Markers.Select(marker => marker.GetComponent<HPTransform>().UniversePosition)
                                                       .ToList());
-        // Assumes one parsed entry per marker; a label with two bracket groups yields two entries
-        // and shifts every later marker's time and height.
+        // One parsed entry per marker, so entry i belongs to marker i.
         var markerDatas = GetParcedMarkerDatas(Markers);
         for (int i = 0; i < markerDatas.Count; i++)
         {
@@ -221,8 +220,8 @@ public class PointToPointBuilder : MonoBehaviour
     }
 
     /// <summary>
-    /// Reads "(time/height)" groups from a marker label, for example "Paris (8/40000)" gives time 8
-    /// and height 40000.
+    /// Reads the first "(time/height)" group of each marker label, for example "Paris (8/40000)" gives
+    /// time 8 and height 40000; a marker without one gets (0/0).
     /// </summary>
     public List<MarkerData> GetParcedMarkerDatas(List<GameObject> Markers)
     {
@@ -230,6 +229,7 @@ public class PointToPointBuilder : MonoBehaviour
 
         foreach (var marker in Markers)
         {
+            int entryCount = _markerDatas.Count;
             var matches = Regex.Matches(marker.GetComponent<PlaceMarkerInfo>().RootLable, @"\(([^)]+)\)");
             if (matches.Count > 0)
             {
@@ -238,8 +238,8 @@ public class PointToPointBuilder : MonoBehaviour
                     string data = matche.Groups[1].Value;
                     var parts = data.Split('/');
 
-                    // A group whose first part is not a number is dropped without adding an entry,
-                    // so the marker may have no entry at all.
+                    // A group whose first part is not a number is skipped; later groups after the
+                    // first readable one are ignored.
                     if (parts.Length >= 1 &&
                         float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float time))
                     {
@@ -252,7 +252,12 @@ public class PointToPointBuilder : MonoBehaviour
                             : 0f;
 
                         _markerDatas.Add(new MarkerData(time, height));
+                        break;
                     }
+                }
+                if (_markerDatas.Count == entryCount)
+                {
+                    _markerDatas.Add(new MarkerData(0f, 0f));
                 }
             }
             else
