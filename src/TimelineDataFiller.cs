@@ -245,7 +245,8 @@ public class TimelineDataFiller : MonoBehaviour
 
             for (float elapsedTime = 0f; elapsedTime <= segmentDuration; elapsedTime += deltaTime)
             {
-                float t = Mathf.Clamp01(elapsedTime / segmentDuration);
+                // A segment of no duration, such as one between two equal track points, is at its end.
+                float t = segmentDuration > 0 ? Mathf.Clamp01(elapsedTime / segmentDuration) : 1f;
 
                 // Ease-out on the last segment; the last sample keeps a linear t so the path ends
                 // exactly at t = 1.
@@ -256,8 +257,8 @@ public class TimelineDataFiller : MonoBehaviour
 
                 float distanceAlongSegment = t * totalSegmentLength;
                 float accumulatedLen = 0f;
-                // If no step is found, for example when the length is 0, the position stays at the
-                // segment's start point.
+                // A zero-length step gives its start point; if no step is found, the position stays
+                // at the segment's start point.
                 double3 currentWorldPos = initialPosition;
 
                 for (int j = startIndex; j < endIndex; j++)
@@ -266,7 +267,7 @@ public class TimelineDataFiller : MonoBehaviour
 
                     if (accumulatedLen + currentSegmentLength >= distanceAlongSegment)
                     {
-                        float segmentT = (distanceAlongSegment - accumulatedLen) / currentSegmentLength;
+                        float segmentT = currentSegmentLength > 0 ? (distanceAlongSegment - accumulatedLen) / currentSegmentLength : 0f;
                         currentWorldPos = math.lerp(anchors[j], anchors[j + 1], segmentT);
                         break;
                     }
