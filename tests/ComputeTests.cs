@@ -13,7 +13,7 @@ using Xunit;
 public class ComputeTests
 {
     private const string Gpx = "<gpx version=\"1.0\" xmlns=\"http://www.topografix.com/GPX/1/0\">" +
-        "<wpt lat=\"50\" lon=\"10\"><name>A</name></wpt><wpt lat=\"50.02\" lon=\"10.03\"><name>B</name></wpt>" +
+        "<wpt lat=\"50\" lon=\"10\"><name>A (x)</name></wpt><wpt lat=\"50.02\" lon=\"10.03\"><name>B (4/25000) (9/1)</name></wpt>" +
         "<wpt lat=\"50.04\" lon=\"10.01\"><name>C@</name></wpt><trk><name>T</name><trkseg><trkpt lat=\"50\" lon=\"10\"/>" +
         "<trkpt lat=\"50.02\" lon=\"10.03\"/><trkpt lat=\"50.04\" lon=\"10.01\"/></trkseg></trk></gpx>";
     private static readonly string[] VersionTables = { "CirclingAroundTable", "PtpTable", "TrackFollowingTable" };
@@ -128,12 +128,22 @@ public class ComputeTests
         Assert.Equal(3, holds.Count);
         for (int i = 0; i < 3; i++)
         {
-            // 1.5 s at one sample per ms, at the default 25000 m above the marker.
+            // 1.5 s at one sample per ms, at 25000 m above the marker: the default for "A (x)", which has no
+            // readable bracket group, and the first group of "B (4/25000) (9/1)", whose second is ignored.
             Assert.InRange(holds[i].Count, 1500, 1503);
             Assert.InRange(math.distance(holds[i].Position, markers[i].GetComponent<HPTransform>().UniversePosition), 24999, 25001);
         }
         // Between the holds the flight rises in an arc above them.
         Assert.InRange(path.Max(p => math.length(p.Position)) - math.length(holds[0].Position), 1000, 2000);
+    }
+
+    [Fact]
+    public void TrackFollowingOverARepeatedTrackPointKeepsEveryPoseANumber()
+    {
+        TestProgram.Start(_folder);
+        var processing = Actions.Find("Program/TrackFollowingProcessing").GetComponent<TrackFollowingProcessing>();
+        var path = processing.Process(new List<LatLng> { new LatLng(50, 10), new LatLng(50, 10), new LatLng(50.02, 10.03), new LatLng(50.04, 10.01) });
+        Assert.DoesNotContain(path, p => float.IsNaN(p.Rotation.value.x + p.Rotation.value.y + p.Rotation.value.z + p.Rotation.value.w));
     }
 
     [Fact]
