@@ -97,11 +97,10 @@ public class MapMover : MonoBehaviour
                     float segmentDistance = (float)math.distance(startPos, endPos);
 
                     // This finds the sample pair that contains the travelled distance and
-                    // interpolates linearly within it. A zero-length pair gives localT = 0/0,
-                    // which is NaN.
+                    // interpolates linearly within it. A zero-length pair gives its start point.
                     if (currentDistance + segmentDistance >= distanceTraveled)
                     {
-                        float localT = (distanceTraveled - currentDistance) / segmentDistance;
+                        float localT = segmentDistance > 0 ? (distanceTraveled - currentDistance) / segmentDistance : 0f;
                         double3 pos = math.lerp(startPos, endPos, localT);
                         _mapCameraHpTransform.UniversePosition = pos;
                         break;
@@ -295,6 +294,7 @@ public class MapMover : MonoBehaviour
         if (points == null)
             return;
 
+        StopFlyCoroutine();
         flyCoroutine = StartCoroutine(FlyThroughPointsSimple(points, totalDuration, onComplete));
     }
 
@@ -404,7 +404,7 @@ public class MapMover : MonoBehaviour
 
             if (currentDistance + segmentDistance >= distanceTraveled)
             {
-                float localT = (distanceTraveled - currentDistance) / segmentDistance;
+                float localT = segmentDistance > 0 ? (distanceTraveled - currentDistance) / segmentDistance : 0f;
                 double3 newPos = math.lerp(startPos, endPos, localT);
 
                 SetCameraPositionAndRotation(newPos, focusPoint, offsetX);
@@ -461,7 +461,7 @@ public class MapMover : MonoBehaviour
 
                 if (currentDistance + segmentDistance >= distanceTraveled)
                 {
-                    float localT = (distanceTraveled - currentDistance) / segmentDistance;
+                    float localT = segmentDistance > 0 ? (distanceTraveled - currentDistance) / segmentDistance : 0f;
                     double3 newPos = math.lerp(startPos, endPos, localT);
                     SetCameraPositionAndRotation(newPos, focusPoint, offsetX);
                     break;
@@ -495,7 +495,7 @@ public class MapMover : MonoBehaviour
 
                 if (currentDistance + segmentDistance >= distanceTraveled)
                 {
-                    float localT = (distanceTraveled - currentDistance) / segmentDistance;
+                    float localT = segmentDistance > 0 ? (distanceTraveled - currentDistance) / segmentDistance : 0f;
                     double3 newPos = math.lerp(startPos, endPos, localT);
                     SetCameraPositionAndRotation(newPos, focusPoint, offsetX);
                     break;
