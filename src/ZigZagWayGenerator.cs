@@ -14,8 +14,7 @@ public class ZigZagWayGenerator
     private int angleOffset = 1;
     float accumulatedTime = 0;
     /// <summary>
-    /// Never reset between calls, so a second GetZigZagData on the same instance adds to the old
-    /// total and shrinks every time share.
+    /// Length of the path of the current GetZigZagData call; reset at the start of each call.
     /// </summary>
     float totalDistance = 0;
     List<Vector3> anchors = new List<Vector3>();
@@ -26,6 +25,7 @@ public class ZigZagWayGenerator
         // Copied so inserting middle points never changes the caller's list.
         anchors = new List<Vector3>(positions);
         var middlePoints = new List<Vector3>();
+        totalDistance = 0;
         for (int i = 0; i < anchors.Count - 1; i++)
         {
             totalDistance += Vector3.Distance(anchors[i], anchors[i + 1]);
