@@ -4,7 +4,8 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// Shows a message panel for three seconds; static calls reach every instance whose Awake has run.
+/// Shows a message panel for three seconds; static calls reach every instance from its Awake to its
+/// OnDestroy.
 /// </summary>
 public class NotificationController: MonoBehaviour
 {
@@ -12,12 +13,16 @@ public class NotificationController: MonoBehaviour
     [SerializeField] private TextMeshProUGUI _messageTextMeshPro;
     
     private static Action<string> _setMessage;
+    private Coroutine _showing;
 
     void Awake()
     {
-        // Each instance adds a handler that is never removed, so destroyed instances stay
-        // subscribed.
-        _setMessage += (text) => StartCoroutine(Showing(text));
+        _setMessage += Show;
+    }
+
+    private void OnDestroy()
+    {
+        _setMessage -= Show;
     }
 
     public static void ShowMessage(string message)
@@ -25,12 +30,19 @@ public class NotificationController: MonoBehaviour
         _setMessage?.Invoke(message);
     }
 
+    private void Show(string text)
+    {
+        // A new message stops the earlier one's timer, so the panel stays for three seconds after
+        // the latest message.
+        if (_showing != null)
+            StopCoroutine(_showing);
+        _showing = StartCoroutine(Showing(text));
+    }
+
     IEnumerator Showing(string text)
     {
         _messagePanel.SetActive(true);
         _messageTextMeshPro.text = text;
-        // Messages overlap: an earlier coroutine can hide the panel while a later message is still
-        // showing.
         yield return new WaitForSeconds(3);
         _messagePanel.SetActive(false);
     }

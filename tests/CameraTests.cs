@@ -125,9 +125,12 @@ public class CameraTests
     }
 
     [Fact]
-    public void ANotificationShowsForThreeSeconds()
+    public void ANotificationShowsForThreeSecondsOnlyInTheLiveScene()
     {
+        TestProgram.Start(TestProgram.NewFolder());
+        var before = Find("Canvas/Notification");
         new Actions(TestProgram.Start(TestProgram.NewFolder())).Run("click Canvas/Record");
+        Assert.False(before.activeSelf);
         var panel = Find("Canvas/Notification");
         Assert.True(panel.activeSelf);
         Assert.Equal("There is no computed version to record", Find("Canvas/Notification/Text").GetComponent<TextMeshProUGUI>().text);
