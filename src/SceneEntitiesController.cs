@@ -26,6 +26,9 @@ public class SceneEntitiesController : MonoBehaviour
     private SceneObject _currentlySelectedObject;
     private SceneObject _selectedObjectBeforeRecording;
     private Action<IEntityContext> _currentSelectionHandler;
+    private Action _clipDataChangedHandler;
+    private Action<bool> _playbackEnabledHandler;
+    private Action<bool> _recordingEnabledHandler;
     private Dictionary<IEntityClipContext, bool> _flashlightAffectedEntities = new Dictionary<IEntityClipContext, bool>();
 
     public ClipContext CurrentClip => _clipController?.GetCurrentClipContext;
@@ -57,7 +60,7 @@ public class SceneEntitiesController : MonoBehaviour
         _clipController.OnFlashlightChanged += SetFlashlightState;
         // Reapplies the current highlight state so changed clip data is redrawn with the same
         // fading rules.
-        _clipController.OnClipDataChanged += () => SetFlashlightState(_isFlashlightEnabled);
+        _clipController.OnClipDataChanged += _clipDataChangedHandler = () => SetFlashlightState(_isFlashlightEnabled);
         _clipController.OnEntityUISelected += SelectEntityOnScene;
 
         _eventController.OnEventOpened += OnEventOpened;
@@ -68,7 +71,7 @@ public class SceneEntitiesController : MonoBehaviour
         _workspaceController.OnEventRemoved += DeleteEventEntities;
         _workspaceController.OnWorkspaceOpened += HandleWorkspaceOpened;
 
-        videoPlayer.OnPlaybackEnabled += (enable) =>
+        videoPlayer.OnPlaybackEnabled += _playbackEnabledHandler = (enable) =>
         {
             UpdateCursor(enable);
             
@@ -94,7 +97,7 @@ public class SceneEntitiesController : MonoBehaviour
                 
         };
 
-        _recorderController.OnRecordingEnable += (isEnable) =>
+        _recorderController.OnRecordingEnable += _recordingEnabledHandler = (isEnable) =>
         {
             if (isEnable)
             {
@@ -145,6 +148,16 @@ public class SceneEntitiesController : MonoBehaviour
         };
     }
 
+    /// <summary>
+    /// The first OnEnable comes before Init; after Init, enabling again subscribes what OnDisable
+    /// removed.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (_clipController != null)
+            SubscribeEvents();
+    }
+
     private void OnDisable()
     {
         UnsubscribeEvents();
@@ -172,14 +185,22 @@ public class SceneEntitiesController : MonoBehaviour
     private void UnsubscribeEvents()
     {
         _clipController.OnClipOpened -= OnClipOpened;
+        _clipController.OnQuitButtonClicked -= OnClipClosed;
         _clipController.OnEntityVisibilityChanged -= UpdateEntityVisibility;
         _clipController.OnFlashlightChanged -= SetFlashlightState;
+        _clipController.OnClipDataChanged -= _clipDataChangedHandler;
+        _clipController.OnEntityUISelected -= SelectEntityOnScene;
         
         _eventController.OnEventOpened -= OnEventOpened;
         _eventController.OnEntitiesCreated -= CreateEntities;
         _eventController.OnEntityDeleted -= DeleteEntity;
+        _eventController.OnEntityUISelected -= SelectEntityOnScene;
 
         _workspaceController.OnEventRemoved -= DeleteEventEntities;
+        _workspaceController.OnWorkspaceOpened -= HandleWorkspaceOpened;
+
+        videoPlayer.OnPlaybackEnabled -= _playbackEnabledHandler;
+        _recorderController.OnRecordingEnable -= _recordingEnabledHandler;
     }
     #endregion
 
