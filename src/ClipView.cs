@@ -130,8 +130,12 @@ public class ClipView : MonoBehaviour
 
     private void Update()
     {
-        // Keyboard shortcuts are read every frame with no focus check, so typing S or V into a
-        // text field also fires them.
+        // Keyboard shortcuts are read every frame, except while a text field of the panel has the
+        // focus, so typing S or V into it does not fire them.
+        if (GetComponentsInChildren<TMP_InputField>().Any(field => field.isFocused))
+        {
+            return;
+        }
         if (Input.GetKeyDown(KeyCode.S))
         {
             flashlightToggle.isOn = !flashlightToggle.isOn;
@@ -543,8 +547,8 @@ public class ClipView : MonoBehaviour
                 OnVersionUiDeselected?.Invoke();
             }
 
-            // Removing the highlighted version reports false even when other versions remain.
-            if (wasLastVersion || wasHighlighted)
+            // False is reported only when no version remains.
+            if (wasLastVersion)
             {
                 OnVersionsExist?.Invoke(false);
             }

@@ -5,6 +5,7 @@ using ArcGIS.Samples.Storage.Models;
 using SQLite;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Clip panel jobs through the example's scene: a GPX with three placemarks and two tracks, then a new clip.</summary>
@@ -88,6 +89,9 @@ public class ClipTests
         Assert.Equal("A,B,C,T1,T2", Names(E));
         Assert.Equal("", Names(K));
         Assert.True(Actions.Find(P + "ClipName/Input").activeSelf);
+        // S typed into the name being edited leaves the flashlight on.
+        Do(scene, "key S");
+        Assert.True(Actions.Find(P + "Flashlight").GetComponent<Toggle>().isOn);
         var lines = Actions.Find("Map/Tracks").GetComponentsInChildren<LineRenderer>(true);
         Assert.All(lines, l => Assert.False(l.enabled));
 

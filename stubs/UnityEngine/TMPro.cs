@@ -49,6 +49,13 @@ namespace TMPro
             onEndEdit.Invoke(_text);
         }
 
+        /// <summary>A press over another object ends the edit, as the event system's deselect does.</summary>
+        private void Update()
+        {
+            if (isFocused && (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1)) && UnityEngine.EventSystems.EventSystem.PointerTarget != gameObject)
+                DeactivateInputField();
+        }
+
         private void OnDisable()
         {
             if (isFocused) DeactivateInputField();
