@@ -34,15 +34,17 @@ public class MonitorState:MonoBehaviour
     internal static float MapHeight { get; private set; }
     private float _startLoadTime;
     internal static float ScreenTime { get; set; }
+    private System.Action _fileLoadedHandler;
+    private ArcGISDrawStatusChangedEvent _drawStatusHandler;
 
     void Start()
     {
         _scaleFactor.text = "Scale factor:2";
         _abordLoadingButton.onClick.AddListener(AbordLoading);
 
-        FileManager.FileIsLoaded += () => { _isAborded = false; };
+        FileManager.FileIsLoaded += _fileLoadedHandler = () => { _isAborded = false; };
 
-        _mapComponent.View.DrawStatusChanged += status =>
+        _mapComponent.View.DrawStatusChanged += _drawStatusHandler = status =>
         {
             // Only InProgress and Completed change the flag; any other status leaves the previous
             // value.
@@ -60,7 +62,8 @@ public class MonitorState:MonoBehaviour
 
     private void OnDestroy()
     {
-        
+        FileManager.FileIsLoaded -= _fileLoadedHandler;
+        _mapComponent.View.DrawStatusChanged -= _drawStatusHandler;
     }
 
     void LoadingDone()

@@ -82,11 +82,11 @@ public class RouteSearchEngine : MonoBehaviour
     }
     /// <summary>
     /// Saves only the first route under a name; a later route with the same name is ignored. Before
-    /// any search the name is null.
+    /// any search the name is null and nothing is saved.
     /// </summary>
     private void SaveData()
     {
-        if (RoutesInfo.FileData.ContainsKey(_routeName)) return;
+        if (_routeName == null || RoutesInfo.FileData.ContainsKey(_routeName)) return;
         RoutesInfo.FileData[_routeName] = _currentFileData;
 
         Debug.Log($"The route {_routeName} saved");
