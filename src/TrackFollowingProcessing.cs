@@ -30,7 +30,7 @@ public class TrackFollowingProcessing : MonoBehaviour
     {
         TrackFollowingSettings settings = _settings.TrackSettings;
         LOGClipTime = settings.ClipTime;
-        List<Vector3> positions = _breadcrumbCreator.CreateBreadсrumbsByGeo(trackPoints, CameraSettings.HeightOffset);
+        List<Vector3> positions = _breadcrumbCreator.CreateBreadcrumbsByGeo(trackPoints, CameraSettings.HeightOffset);
         List<ZigZagData> zigZag = new ZigZagWayGenerator().GetZigZagData(positions, settings.ClipTime);
         var anchors = new List<Vector3>();
         var datas = new List<BezierData>();

@@ -39,7 +39,7 @@ public class TrackObjectBuilder : ObjectBuilder
             List<LatLng> trackGeoPoints = points.Select(p => new LatLng(p.Latitude, p.Longitude)).ToList();
             // Breadcrumb positions depend on the loaded map, which is why creation waits for tiles
             // above.
-            List<Vector3> breadcrumbs = _breadcrumbsCreator.CreateBreadсrumbsByGeo(trackGeoPoints, 0f);
+            List<Vector3> breadcrumbs = _breadcrumbsCreator.CreateBreadcrumbsByGeo(trackGeoPoints, 0f);
 
             LineRenderer newLine = _lineCreator.CreateLine(true, true, breadcrumbs);
             _createdObjects.Add(newLine.gameObject);
