@@ -188,9 +188,9 @@ public class FocusCameraJumper : MonoBehaviour
             double targetAlt = targetGeo.Z;
             // Keeps the camera's current height offset above the target, e.g. camera at 3000 over
             // a target at 80 gives 3080.
-            double maxMapDepth = targetAlt + currentCameraAlt;
+            double finalAltitude = targetAlt + currentCameraAlt;
 
-            double3 endPosAbsolute = ArcGISHelper.ComputeCameraPositionAtFixedAltitudeLookingAtTarget(targetWorldPos, mapCameraHpTransform, maxMapDepth);
+            double3 endPosAbsolute = ArcGISHelper.ComputeCameraPositionAtFixedAltitudeLookingAtTarget(targetWorldPos, mapCameraHpTransform, finalAltitude);
             finalEndUnityPos = ArcGISHelper.ConvertingDouble3ToVector3(endPosAbsolute);
         }
 

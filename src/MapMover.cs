@@ -202,17 +202,16 @@ public class MapMover : MonoBehaviour
         double targetDistance = secondPartTotalLength * 0.95;
 
         double traveledDistance = 0.0;
-        // Despite the name, this is a speed in distance per second: the second part's length
-        // spread over 20% of the total duration. Each segment's time is then its length divided by
-        // this speed.
-        float duration = (float)(secondPartTotalLength / secondPartDuration);
-        bool flag = false;
+        // A speed in distance per second: the second part's length spread over 20% of the total
+        // duration. Each segment's time is then its length divided by this speed.
+        float speed = (float)(secondPartTotalLength / secondPartDuration);
+        bool targetReached = false;
         float acceleration = 1.0f;
         foreach (var segment in secondPartSegments)
         {
-            if (!flag)
+            if (!targetReached)
             {
-                float segmentDuration = (float)(segment.length / duration) * acceleration;
+                float segmentDuration = (float)(segment.length / speed) * acceleration;
                 // Each successive second-part segment takes 1.2 times longer than the one before
                 // it, so the camera keeps slowing down. For example, three segments of equal
                 // length take 1, 1.2 and 1.44 units of time.
@@ -224,11 +223,11 @@ public class MapMover : MonoBehaviour
                     var localT = localDistance / segment.length;
                     var localEnd = math.lerp(segment.start, segment.end, (float)localT);
 
-                    yield return MoveSegment(segment.start, localEnd, (float)(localDistance / duration) * acceleration, fixedRot);
+                    yield return MoveSegment(segment.start, localEnd, (float)(localDistance / speed) * acceleration, fixedRot);
                     // Whatever remains past the 95% mark of the second part is stretched by a
                     // further factor of 10. This gives a long, slow settle onto the last point.
-                    yield return MoveSegment(localEnd, segment.end, (float)((segment.length - localDistance) / duration) * acceleration * 10, fixedRot);
-                    flag = true;
+                    yield return MoveSegment(localEnd, segment.end, (float)((segment.length - localDistance) / speed) * acceleration * 10, fixedRot);
+                    targetReached = true;
                 }
                 else
                 {
@@ -239,7 +238,7 @@ public class MapMover : MonoBehaviour
             {
                 // Once the 95% mark has been passed, every later segment keeps the same tenfold
                 // slowdown. The acceleration factor stops growing at that point.
-                float segmentDuration = (float)(segment.length / duration) * acceleration * 10;
+                float segmentDuration = (float)(segment.length / speed) * acceleration * 10;
                 yield return MoveSegment(segment.start, segment.end, segmentDuration, fixedRot);
             }
         }
@@ -519,11 +518,11 @@ public class MapMover : MonoBehaviour
 
         _mapCameraHpTransform.UniversePosition = position;
 
-        // Named up, but it is actually the look direction, toward the origin. Invalid (NaN/Inf)
-        // positions are ignored so the transform is never poisoned.
-        double3 up = math.normalize(-position);
+        // The look direction is toward the origin. Invalid (NaN/Inf) positions are ignored so the
+        // transform is never poisoned.
+        double3 lookDirection = math.normalize(-position);
 
-        quaternion rotation = quaternion.LookRotation((float3)up, math.up()); 
+        quaternion rotation = quaternion.LookRotation((float3)lookDirection, math.up()); 
         _mapCameraHpTransform.UniverseRotation = rotation;
 
     }
@@ -540,12 +539,12 @@ public class MapMover : MonoBehaviour
 
         quaternion rotation = quaternion.LookRotation((float3)forward, (float3)up);
 
-        Matrix4x4 matrix4x4 = _mapComponent.View.GetENUReference(position)
+        Matrix4x4 enuMatrix = _mapComponent.View.GetENUReference(position)
                                                 .ToMatrix4x4();
 
         // offsetY yaws about column 1 of the local ENU matrix, in degrees. offsetX then pitches
         // about the camera's own x axis.
-        rotation = math.mul(Quaternion.AngleAxis(offsetY, matrix4x4.GetColumn(1)), rotation);
+        rotation = math.mul(Quaternion.AngleAxis(offsetY, enuMatrix.GetColumn(1)), rotation);
 
         rotation = math.mul(rotation, quaternion.Euler(math.radians(offsetX), 0, 0));
         
@@ -564,10 +563,10 @@ public class MapMover : MonoBehaviour
 
         quaternion rotation = quaternion.LookRotation((float3)forward, (float3)up);
 
-        Matrix4x4 matrix4x4 = _mapComponent.View.GetENUReference(position)
+        Matrix4x4 enuMatrix = _mapComponent.View.GetENUReference(position)
                                                 .ToMatrix4x4();
 
-        rotation = math.mul(Quaternion.AngleAxis(offsetY, matrix4x4.GetColumn(1)), rotation);
+        rotation = math.mul(Quaternion.AngleAxis(offsetY, enuMatrix.GetColumn(1)), rotation);
         rotation = math.mul(rotation, quaternion.Euler(math.radians(offsetX), 0, 0));
         return (position, rotation);
     }

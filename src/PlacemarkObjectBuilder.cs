@@ -82,8 +82,8 @@ public class PlacemarkObjectBuilder : ObjectBuilder
                     marker.LableBackground.gameObject.SetActive(false);
 
                     // Moves the label down by 1.4 label heights, e.g. height 50 gives -70.
-                    var preh = -markerRect.rect.height * 1.4f; 
-                    markerRect.anchoredPosition = new Vector2(0, preh);
+                    var labelOffsetY = -markerRect.rect.height * 1.4f; 
+                    markerRect.anchoredPosition = new Vector2(0, labelOffsetY);
                     
                     marker.Lable.fontMaterial.SetFloat("_OutlineWidth", 0.35f);
                     marker.Lable.fontMaterial.SetFloat("_FaceDilate", 0.28f);

@@ -223,13 +223,13 @@ public class PointToPointBuilder : MonoBehaviour
     /// Reads the first "(time/height)" group of each marker label, for example "Paris (8/40000)" gives
     /// time 8 and height 40000; a marker without one gets (0/0).
     /// </summary>
-    public List<MarkerData> GetParcedMarkerDatas(List<GameObject> Markers)
+    public List<MarkerData> GetParcedMarkerDatas(List<GameObject> markers)
     {
-        List<MarkerData> _markerDatas = new List<MarkerData>();
+        List<MarkerData> markerDatas = new List<MarkerData>();
 
-        foreach (var marker in Markers)
+        foreach (var marker in markers)
         {
-            int entryCount = _markerDatas.Count;
+            int entryCount = markerDatas.Count;
             var matches = Regex.Matches(marker.GetComponent<PlaceMarkerInfo>().RootLable, @"\(([^)]+)\)");
             if (matches.Count > 0)
             {
@@ -251,21 +251,21 @@ public class PointToPointBuilder : MonoBehaviour
                             ? heightParsed
                             : 0f;
 
-                        _markerDatas.Add(new MarkerData(time, height));
+                        markerDatas.Add(new MarkerData(time, height));
                         break;
                     }
                 }
-                if (_markerDatas.Count == entryCount)
+                if (markerDatas.Count == entryCount)
                 {
-                    _markerDatas.Add(new MarkerData(0f, 0f));
+                    markerDatas.Add(new MarkerData(0f, 0f));
                 }
             }
             else
             {
-                _markerDatas.Add(new MarkerData(0f, 0f));
+                markerDatas.Add(new MarkerData(0f, 0f));
             }
         }
-        return _markerDatas;
+        return markerDatas;
     }
 
     public void ClearData()

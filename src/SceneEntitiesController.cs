@@ -607,18 +607,18 @@ public class SceneEntitiesController : MonoBehaviour
     /// </summary>
     public List<GameObject> GetVisibleSceneGameObjectsFromCurrentEvent()
     {
-        ClipContext CurrentClip = _clipController.GetCurrentClipContext;
+        ClipContext currentClip = _clipController.GetCurrentClipContext;
         
-        if (CurrentClip == null)
+        if (currentClip == null)
             return new List<GameObject>();
         
-        int eventID = CurrentClip.Table.EventTableId;
+        int eventID = currentClip.Table.EventTableId;
 
         if (!SceneEntities.TryGetValue(eventID, out var eventEntities))
             return new List<GameObject>();
 
-        var visibleEntityContexts = CurrentClip.Entities
-            .Concat(CurrentClip.Keys)
+        var visibleEntityContexts = currentClip.Entities
+            .Concat(currentClip.Keys)
             .Where(e => e.IsVisible)
             .ToList();
 

@@ -25,7 +25,7 @@ public class TimelineDataFiller : MonoBehaviour
     /// </summary>
     public List<AcgGisCameraData> GetPtpData(List<double3> positions, List<BezierData> datas, bool reverse)
     {
-        List<AcgGisCameraData> _cameraData = new List<AcgGisCameraData>();
+        List<AcgGisCameraData> cameraData = new List<AcgGisCameraData>();
 
         // totalTime is 0 here, so the loop below always starts at segment 0 with no time offset.
         float totalTime = 0f;
@@ -63,7 +63,7 @@ public class TimelineDataFiller : MonoBehaviour
             // Looking along -position points the camera at the world origin, which is taken to be
             // the globe's centre.
             quaternion startRotation = quaternion.LookRotation((float3)math.normalize(-startPosition), math.up());
-            _cameraData.Add(new AcgGisCameraData(startPosition, startRotation));
+            cameraData.Add(new AcgGisCameraData(startPosition, startRotation));
         }
 
         for (int i = currentSegmentIndex; i < datas.Count; i++)
@@ -95,7 +95,7 @@ public class TimelineDataFiller : MonoBehaviour
 
                     while (elapsedTimeInSegment < segmentDuration)
                     {
-                        _cameraData.Add(new AcgGisCameraData(constantPosition, lookRotation));
+                        cameraData.Add(new AcgGisCameraData(constantPosition, lookRotation));
                         elapsedTimeInSegment += deltaTime;
                     }
                 }
@@ -146,7 +146,7 @@ public class TimelineDataFiller : MonoBehaviour
 
                         quaternion currentRotation = quaternion.LookRotation((float3)math.normalize(-currentPosition), math.up());
 
-                        _cameraData.Add(new AcgGisCameraData(currentPosition, currentRotation));
+                        cameraData.Add(new AcgGisCameraData(currentPosition, currentRotation));
                         break;
                     }
 
@@ -161,12 +161,12 @@ public class TimelineDataFiller : MonoBehaviour
             if (IsPositionValid(lastPosition))
             {
                 quaternion lastRotation = quaternion.LookRotation((float3)math.normalize(-lastPosition), math.up());
-                _cameraData.Add(new AcgGisCameraData(lastPosition, lastRotation));
+                cameraData.Add(new AcgGisCameraData(lastPosition, lastRotation));
             }
 
             timeInCurrentSegment = 0f;
         }
-        return _cameraData;
+        return cameraData;
     }
 
     /// <summary>
@@ -176,14 +176,14 @@ public class TimelineDataFiller : MonoBehaviour
     /// </summary>
     public List<AcgGisCameraData> GetTrackFollowingData(List<double3> anchors, List<BezierData> datas, bool withUvertureAndFinal,
                                                              double3 initialPosition, quaternion initialRotation, double3 targetPoint,
-                                                             float SectionWaitTime, float _sideFlyOffset)
+                                                             float sectionWaitTime, float sideFlyOffset)
 
     {
         int numSegments = datas.Count;
         if (numSegments == 0) return new List<AcgGisCameraData>();
         float deltaTime = 0.001f;
 
-        var mats = new List<AcgGisCameraData>(numSegments * pointsPerSegment + Mathf.CeilToInt(SectionWaitTime / deltaTime));
+        var cameraData = new List<AcgGisCameraData>(numSegments * pointsPerSegment + Mathf.CeilToInt(sectionWaitTime / deltaTime));
 
         quaternion relativeRotation = math.mul(math.inverse(HPMath.GetRotation(_mapComponent.View.GetENUReference(initialPosition))), initialRotation);
         quaternion finalRotation = initialRotation;
@@ -208,12 +208,12 @@ public class TimelineDataFiller : MonoBehaviour
 
             float pitchFinal = 0f;
             float yawFinal = 0f;
-            float uvertutureAngle = GetUvertureAngle(_sideFlyOffset);
+            float uvertutureAngle = GetUvertureAngle(sideFlyOffset);
 
             if (withUvertureAndFinal)
             {
-                float otgonalAngle = math.abs(_sideFlyOffset);
-                float sign = Mathf.Sign(_sideFlyOffset);
+                float otgonalAngle = math.abs(sideFlyOffset);
+                float sign = Mathf.Sign(sideFlyOffset);
 
                 float yawCoeff;
                 if (otgonalAngle <= 90f)
@@ -305,29 +305,29 @@ public class TimelineDataFiller : MonoBehaviour
 
                 finalRotation = enuRotation;
 
-                mats.Add(new AcgGisCameraData(currentWorldPos, enuRotation));
+                cameraData.Add(new AcgGisCameraData(currentWorldPos, enuRotation));
             }
 
             // Carries the last pose into the next segment and works out the angle again, so
             // rotations stay continuous across segment joins.
-            initialPosition = mats[mats.Count - 1].Position;
+            initialPosition = cameraData[cameraData.Count - 1].Position;
             initialRotation = finalRotation;
             relativeRotation = math.mul(math.inverse(HPMath.GetRotation(_mapComponent.View.GetENUReference(initialPosition))), initialRotation);
         }
 
         if (numSegments > 0)
         {
-            double3 lastPosition = mats[mats.Count - 1].Position;
-            quaternion lastRotation = mats[mats.Count - 1].Rotation;
+            double3 lastPosition = cameraData[cameraData.Count - 1].Position;
+            quaternion lastRotation = cameraData[cameraData.Count - 1].Rotation;
 
-            // Holds the last frame for SectionWaitTime, one sample per millisecond.
-            for (float elapsedTime = 0f; elapsedTime <= SectionWaitTime; elapsedTime += deltaTime)
+            // Holds the last frame for sectionWaitTime, one sample per millisecond.
+            for (float elapsedTime = 0f; elapsedTime <= sectionWaitTime; elapsedTime += deltaTime)
             {
-                mats.Add(new AcgGisCameraData(lastPosition, lastRotation));
+                cameraData.Add(new AcgGisCameraData(lastPosition, lastRotation));
             }
         }
 
-        return mats;
+        return cameraData;
     }
 
 

@@ -128,10 +128,10 @@ public class ZigZagWayGenerator
         {
             ZigZagData data = ZigZagDatas[i];
             float currentAngle = data.AngleXZ;
-            float nextData = ZigZagDatas[i + 1].AngleXZ;
+            float nextAngle = ZigZagDatas[i + 1].AngleXZ;
             if (currentAngle == 0)
             {
-                data.Alpha1 = nextData;
+                data.Alpha1 = nextAngle;
             }
             ZigZagDatas[i] = data;
         }
@@ -148,13 +148,13 @@ public class ZigZagWayGenerator
             {
                 if (ZigZagDatas[i].IsNextTurnSame)
                 {
-                    float results = ZigZagDatas[i + 2].AngleXZ;
-                    if (results > 0)
+                    float angleAfterNext = ZigZagDatas[i + 2].AngleXZ;
+                    if (angleAfterNext > 0)
                     {
                         data.Alpha0 = angleOffset;
                         data.Alpha1 = angleOffset;
                     }
-                    if (results < 0)
+                    if (angleAfterNext < 0)
                     {
                         data.Alpha0 = -angleOffset;
                         data.Alpha1 = -angleOffset;
@@ -166,13 +166,13 @@ public class ZigZagWayGenerator
                 if (nextNextIsSameTurn)
                 {
                     data.Alpha0 = ZigZagDatas[i - 1].Alpha1;
-                    float prewAngle = ZigZagDatas[i + 1].AngleXZ;
+                    float nextAngle = ZigZagDatas[i + 1].AngleXZ;
 
-                    if(prewAngle > 0)
+                    if(nextAngle > 0)
                     {
                         data.Alpha1 -= angleOffset;
                     }
-                    if(prewAngle < 0)
+                    if(nextAngle < 0)
                     {
                         data.Alpha1 += angleOffset;
                     }                  
