@@ -169,12 +169,7 @@ public class ClipView : MonoBehaviour
         {
             if (kvp.Value == _highlightedItem)
             {
-                // We need to convert IKeyContext to IEntityClipContext for consistency
-                IEntityClipContext keyAsEntity = kvp.Key as IEntityClipContext;
-                if (keyAsEntity != null)
-                {
-                    OnEntityVisibilityChanged?.Invoke(keyAsEntity, isVisible);
-                }
+                OnEntityVisibilityChanged?.Invoke(kvp.Key, isVisible);
                 return;
             }
         }
@@ -380,7 +375,7 @@ public class ClipView : MonoBehaviour
             () => OnEntityUISelected?.Invoke(key),
             () => OnEntityUIDoubleClicked?.Invoke(key),
             null,
-            isVisible => OnEntityVisibilityChanged?.Invoke(key as IEntityClipContext, isVisible),
+            isVisible => OnEntityVisibilityChanged?.Invoke(key, isVisible),
             segmentType => OnKeySegmentTypeChanged?.Invoke(key, segmentType),
             key.IsVisible,
             key.SegmentType

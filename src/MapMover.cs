@@ -265,7 +265,7 @@ public class MapMover : MonoBehaviour
             }
             t += Time.deltaTime;
             float progress = Mathf.Clamp01(t / duration);
-            double3 currentPosition = math.lerp(start, end, (float)progress);
+            double3 currentPosition = math.lerp(start, end, progress);
 
             // 고정된 회전 값으로 위치 및 회전 업데이트
             double4x4 enuMatrix = _mapComponent.View.GetENUReference(currentPosition);

@@ -12,8 +12,8 @@ public static class MathHelper
     public static LatLng ProjectPointOnSegment(LatLng p, LatLng a, LatLng b)
     {
         // Calculate the vectors
-        Unity.Mathematics.double2 ap = new Unity.Mathematics.double2(p.Longitude - a.Longitude, p.Latitude - a.Latitude);
-        Unity.Mathematics.double2 ab = new Unity.Mathematics.double2(b.Longitude - a.Longitude, b.Latitude - a.Latitude);
+        double2 ap = new double2(p.Longitude - a.Longitude, p.Latitude - a.Latitude);
+        double2 ab = new double2(b.Longitude - a.Longitude, b.Latitude - a.Latitude);
 
         // Calculate the magnitude of AB (squared)
         double ab2 = math.dot(ab, ab);
@@ -88,14 +88,14 @@ public static class MathHelper
         
         // Counts segments: 51 anchors give 50, and one anchor gives 0, which makes the speed zero.
         var size = Math.Min(51, anchors.Count)-1;
-        var time = (float)datas[0].Time;
+        var time = datas[0].Time;
         float distance = 0;
         for (int i = min; i < size; i++)
         {
             distance += Vector3.Distance(anchors[i], anchors[i + 1]) ;
         }
 
-        return CalculateTimeToReachTarget((float)(distance / time), startPos, targetPos);
+        return CalculateTimeToReachTarget(distance / time, startPos, targetPos);
     }
 
     private static float CalculateTimeToReachTarget(float cameraSpeed, Vector3 startPos, Vector3 targetPos)

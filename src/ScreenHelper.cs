@@ -11,10 +11,7 @@ public static class ScreenHelper
         if (mainCamera == null)
             return false;
         
-        Vector3 worldPosition = objectPosition;
-
-      
-        Vector3 viewportPosition = mainCamera.WorldToViewportPoint(worldPosition);
+        Vector3 viewportPosition = mainCamera.WorldToViewportPoint(objectPosition);
 
        
         return viewportPosition.x >= leftMargin && viewportPosition.x <= (1-rightMargin) &&

@@ -194,7 +194,7 @@ public class TimelineDataFiller : MonoBehaviour
             int endIndex = math.min(startIndex + pointsPerSegment, anchors.Count - 1);
             // datas Time values are running totals, so a segment's duration is the difference from
             // the previous one; for totals 2 and 5 the second segment lasts 3 s.
-            float segmentDuration = (float)(datas[segmentIndex].Time - (segmentIndex > 0 ? datas[segmentIndex - 1].Time : 0f));
+            float segmentDuration = datas[segmentIndex].Time - (segmentIndex > 0 ? datas[segmentIndex - 1].Time : 0f);
 
             float totalSegmentLength = 0f;
             float[] segmentLengths = new float[endIndex - startIndex];

@@ -26,7 +26,7 @@ public class TrackObjectBuilder : ObjectBuilder
         // before positions are computed.
         await _mapUpdater.SetMapToCenterByGeoPositions(trackPoints, 10f);
         // A fixed wait lets tile loading begin before its flag is polled every 50 ms.
-        await System.Threading.Tasks.Task.Delay(500);
+        await Task.Delay(500);
         while (MonitorState.IsTilesLoading)
             await Task.Delay(50);
 

@@ -31,8 +31,6 @@ public class ZigZagWayGenerator
             totalDistance += Vector3.Distance(anchors[i], anchors[i + 1]);
         }
 
-        float time = clipTime;
-
         // Needs at least three points; with fewer, no middle points are made and the path is the
         // input unchanged.
         for (int i = 0; i < anchors.Count - 2; i++)
@@ -74,7 +72,7 @@ public class ZigZagWayGenerator
         }
         // Times are set before angles; SetTime rebuilds each entry but carries the other fields
         // over.
-        SetTime(time);
+        SetTime(clipTime);
 
         for (int i = 1; i < anchors.Count; i++)
         {
