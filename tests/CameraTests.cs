@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.ArcGISMapsSDK.Samples.Components;
 using Esri.GameEngine.Geometry;
@@ -182,13 +181,14 @@ public class CameraTests
     [Fact]
     public void WithoutAHeightInTimeThePointComesBackUnchanged()
     {
-        TestProgram.Start(TestProgram.NewFolder());
+        // The street map has no elevation, so no height ever arrives, however slow the machine is.
+        new Actions(TestProgram.Start(TestProgram.NewFolder())).Run("click Canvas/SwitchMap");
         var point = new ArcGISPoint(1, 50, 900);
         var clock = Stopwatch.StartNew();
         var task = Find("Program/ElevationHelper").GetComponent<ElevationHelper>().GetPointWithElevationSafeAsync(point, 25, 100);
-        Thread.Sleep(150);
         TestProgram.Until(() => task.IsCompleted);
         Assert.Same(point, task.Result);
-        Assert.True(clock.ElapsedMilliseconds >= 100);
+        // The timer may fire a tick early.
+        Assert.True(clock.ElapsedMilliseconds >= 90);
     }
 }

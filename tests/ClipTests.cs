@@ -44,7 +44,8 @@ public class ClipTests
     {
         int count = Clip(scene).Versions.Count;
         Do(scene, "click Canvas/ClipPanel/Compute");
-        TestProgram.Until(() => Clip(scene).Versions.Count == count + 1);
+        // The row comes after the version is stored.
+        TestProgram.Until(() => Rows(V).Length == count + 1);
     }
 
     private static ClipContext Clip(Scene scene) => scene.EntryPoint.ClipController.GetCurrentClipContext;
@@ -175,7 +176,7 @@ public class ClipTests
         Do(scene, "type Canvas/ClipPanel/ClipName/Input Paris", "drag E/#0 " + P + K, "click K/#0/Segment");
         Assert.Equal("Long", Actions.Find(P + K + "/#0/Segment/Text").GetComponent<TextMeshProUGUI>().text);
         Do(scene, "rightclick Canvas", "click Canvas/ContextMenu/Items/#2", "click Canvas/ContextMenu/SubItems/#0");
-        TestProgram.Until(() => Clip(scene).Table.Id == 2);
+        TestProgram.Until(() => Clip(scene)?.Table.Id == 2);
         Do(scene, "drag E/#0 " + P + K);
         Assert.Equal(SegmentType.Short, Clip(scene).Keys.Single().SegmentType);
 
